@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using TelderexControls;
+using PodosatControls;
 using System.Reflection;
 using P7DataCenter;
 
@@ -16,7 +16,7 @@ namespace EvdeLix.Controls
         {
             InitializeComponent();
 
-            accountNumber = TelderexDataProvider.GetAccountNumber(computerName); 
+            accountNumber = PodosatDataProvider.GetAccountNumber(computerName); 
 
         }
         
@@ -50,7 +50,7 @@ namespace EvdeLix.Controls
                 tbReleaseDate.Content = string.Format("{0:dd/MM/yyyy}", VersionInfo.ReleaseDate);
 
                 string betaCode = VersionInfo.BetaVersion ? "yes" : "no";
-                tbBetaVersion.Content = TelderexDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "YesNo", betaCode);
+                tbBetaVersion.Content = PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "YesNo", betaCode);
 
                 if (!string.IsNullOrEmpty(VersionInfo.RelaseNotesUrl))
                 {
@@ -64,7 +64,7 @@ namespace EvdeLix.Controls
             }
             catch (Exception ex)
             {
-                TelderexLogManager.LogManager.ParseError(ex, "UpdaterLoaded", false);
+                PodosatLogManager.LogManager.ParseError(ex, "UpdaterLoaded", false);
 
             }
         }
@@ -80,18 +80,18 @@ namespace EvdeLix.Controls
 
     private void btnRemindMe_Click(object sender, RoutedEventArgs e)
     {
-        TelderexVersions vers = P7DataCenter.TelderexDataProvider.GetVersion(accountNumber, computerName);
+        PodosatVersions vers = P7DataCenter.PodosatDataProvider.GetVersion(accountNumber, computerName);
         vers.Vers_RemindDate = DateTime.Now.AddDays(7);
-        TelderexDataProvider.UpdateVersion(vers);
+        PodosatDataProvider.UpdateVersion(vers);
 
         this.DialogResult = false;
     }
 
     private void btnDontRemind_Click(object sender, RoutedEventArgs e)
     {
-        TelderexVersions vers = P7DataCenter.TelderexDataProvider.GetVersion(accountNumber, computerName);
+        PodosatVersions vers = P7DataCenter.PodosatDataProvider.GetVersion(accountNumber, computerName);
         vers.Vers_RemindDate = DateTime.Now.AddYears(100);
-        TelderexDataProvider.UpdateVersion(vers);
+        PodosatDataProvider.UpdateVersion(vers);
 
         this.DialogResult = false;
     }

@@ -361,7 +361,7 @@ namespace EvdeLix
         {
             try
             {
-                string pass = CustomClasses.EncryptHelper.CalculateMD5Hash(password.Password);
+                string pass = P7DataCenter.Helpers.PasswordEncyripter.CalculateMD5Hash(password.Password);
                 tbLoginMessage.Text = "";
                 var user = PodosatDataProvider.GetUser(mail_address.Text, pass);
                 if (user == null)
@@ -435,12 +435,12 @@ namespace EvdeLix
                         string mailText = MultiLanguageHelper.GetCaption(Tools.CaptionList, "mail-content", "password-reminder").Replace("XXXXXXXXX", newPass);
                         if (Tools.GenerateServiceReference().SendResetPassword(mail_address.Text, newPass, Tools.CurrentLanguage))
                         {
-                            PodosatDataProvider.UpdateClientPassword(mail_address.Text.ToLower(), CustomClasses.EncryptHelper.CalculateMD5Hash(newPass));
-                            CustomClasses.UserMethods.MessageBoxShow(MultiLanguageHelper.GetCaption(Tools.CaptionList, "message", "password-reset-complete"), Tools.ProductName);
+                            PodosatDataProvider.UpdateClientPassword(mail_address.Text.ToLower(), P7DataCenter.Helpers.PasswordEncyripter.CalculateMD5Hash(newPass));
+                            LogManager.TorravexMessageBox(MultiLanguageHelper.GetCaption(Tools.CaptionList, "message", "password-reset-complete"), Tools.ProductName);
                         }
                         else
                         {
-                            CustomClasses.UserMethods.MessageBoxShow(Tools.UnExpectedErrorMessage, Tools.ProductName);
+                            LogManager.TorravexMessageBox(Tools.UnExpectedErrorMessage, Tools.ProductName);
                         }
                     }
                 }
