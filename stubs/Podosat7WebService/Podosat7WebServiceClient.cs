@@ -71,12 +71,17 @@ namespace PodosatControls.Podosat7WebService
             this.file = file;
         }
 
-        private XElement Account(string accountNumber)
+        private XDocument Load()
         {
             lock (fileLock)
             {
-                return XDocument.Load(file).Root.Elements("client").FirstOrDefault(ro => (string)ro.Attribute("CompteClient") == accountNumber);
+                return XDocument.Load(file);
             }
+        }
+
+        private XElement Account(XDocument doc, string accountNumber)
+        {
+            return doc.Root.Elements("client").FirstOrDefault(ro => (string)ro.Attribute("CompteClient") == accountNumber);
         }
 
         /// <summary>
@@ -103,7 +108,7 @@ namespace PodosatControls.Podosat7WebService
         /// </summary>
         public abwebcli GetclientInformations(string accountNumber)
         {
-            var account = Account(accountNumber);
+            var account = Account(Load(), accountNumber);
             if (account == null)
             {
                 return null;
@@ -123,7 +128,7 @@ namespace PodosatControls.Podosat7WebService
 
         public bool IsBlackListed(string accountNumber)
         {
-            return (bool?)Account(accountNumber)?.Attribute("BlackListed") == true;
+            return (bool?)Account(Load(), accountNumber)?.Attribute("BlackListed") == true;
         }
 
         /// <summary>
@@ -131,12 +136,9 @@ namespace PodosatControls.Podosat7WebService
         /// </summary>
         public VersionInfo GetLastDisponibleVersion(string accountNumber)
         {
-            XElement version;
-            lock (fileLock)
-            {
-                version = XDocument.Load(file).Root.Element("version");
-            }
-            if (Account(accountNumber) == null || version == null)
+            var doc = Load();
+            var version = doc.Root.Element("version");
+            if (Account(doc, accountNumber) == null || version == null)
             {
                 return null;
             }
