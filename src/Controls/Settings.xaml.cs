@@ -173,6 +173,7 @@ namespace EvdeLix.Controls
 
         private void btnSynchroFreeStep_Click(object sender)
         {
+            grdContainer.Children.Clear();
             grdContainer.Children.Add(new FreeStepSynchroniser(Tools.CurrentPrat));
         }
 

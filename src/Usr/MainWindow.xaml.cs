@@ -336,7 +336,7 @@ namespace EvdeLix
 
         public void StartWait(string firstCode, string secondCode, string thirdCode)
         {
-            wh = new WaiterHelper(ActualHeight, ActualHeight, this.Top, this.Left);
+            wh = new WaiterHelper(ActualWidth, ActualHeight, this.Top, this.Left);
             wh.ShowWaiter(firstCode, secondCode, thirdCode);
         }
 
