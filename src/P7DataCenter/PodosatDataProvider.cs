@@ -322,7 +322,7 @@ namespace P7DataCenter
         /// </summary>
         public static List<PatientVM> GetPatientsByFilter(string text)
         {
-            return Query<PatientVM>("select pati_id, pati_firstname, pati_lastname, pati_birthdate from patient where pati_lastname || ' ' || pati_firstname ilike '%' || @text || '%' or pati_firstname || ' ' || pati_lastname ilike '%' || @text || '%' order by pati_lastname, pati_firstname limit 50", new { text });
+            return Query<PatientVM>("select pati_id, pati_firstname, pati_lastname, pati_birthdate from patient where pati_lastname || ' ' || pati_firstname ilike '%' || @text || '%' or pati_firstname || ' ' || pati_lastname ilike '%' || @text || '%' order by pati_lastname, pati_firstname", new { text });
         }
 
         /// <summary>
