@@ -18,18 +18,18 @@ namespace PodosatControls
         {
             foreach (string menu in new[] { "home", "patients", "consultation", "print", "statistics", "settings", "workshop" })
             {
-                var button = new Button() { Tag = menu, Margin = new Thickness(2), Padding = new Thickness(10, 4, 10, 4) };
+                var button = NewButton(menu);
                 button.Click += (s, e) =>
                 {
                     ActiveMenu = menu;
                     Highlight();
                     Click?.Invoke(this);
                 };
-                panel.Children.Add(button);
             }
-            btnUpdate = new Button() { Tag = "update", Margin = new Thickness(2), Padding = new Thickness(10, 4, 10, 4), Visibility = Visibility.Collapsed, Background = Tools.BorderActiveBrush };
+            btnUpdate = NewButton("update");
+            btnUpdate.Visibility = Visibility.Collapsed;
+            btnUpdate.Background = Tools.BorderActiveBrush;
             btnUpdate.Click += (s, e) => Tools.LoginWindow.ShowUpdateWindow();
-            panel.Children.Add(btnUpdate);
             Content = panel;
             Loaded += (s, e) =>
             {
@@ -77,6 +77,16 @@ namespace PodosatControls
         {
             ActiveMenu = "";
             Highlight();
+        }
+
+        /// <summary>
+        /// Adds a menu button for a part of the program; its caption is set when the menu is loaded.
+        /// </summary>
+        private Button NewButton(string menu)
+        {
+            var button = new Button() { Tag = menu, Margin = new Thickness(2), Padding = new Thickness(10, 4, 10, 4) };
+            panel.Children.Add(button);
+            return button;
         }
 
         private void Highlight()
