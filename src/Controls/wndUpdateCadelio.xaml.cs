@@ -16,6 +16,10 @@ namespace EvdeLix.Controls
         {
             InitializeComponent();
 
+            if (string.IsNullOrEmpty(computerName))
+            {
+                computerName = Environment.MachineName;
+            }
             accountNumber = PodosatDataProvider.GetAccountNumber(computerName); 
 
         }
@@ -42,10 +46,9 @@ namespace EvdeLix.Controls
 
 
 
-            var VersionInfo = Tools.GenerateServiceReference().GetLastDisponibleVersion(accountNumber);
-            
             try
             {
+                var VersionInfo = Tools.GenerateServiceReference().GetLastDisponibleVersion(accountNumber);
                 lblAvailableVersionNumber.Content = VersionInfo.VersionNumber;
                 tbReleaseDate.Content = string.Format("{0:dd/MM/yyyy}", VersionInfo.ReleaseDate);
 

@@ -25,7 +25,7 @@ namespace PodosatLogManager
         {
             MessageBoxButton buttons = yesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK;
             MessageBoxImage image = yesNo ? MessageBoxImage.Question : MessageBoxImage.Information;
-            if (MainWindow != null && MainWindow.IsVisible && MainWindow.CheckAccess())
+            if (MainWindow != null && MainWindow.CheckAccess() && MainWindow.IsVisible)
             {
                 return MessageBox.Show(MainWindow, message, caption, buttons, image);
             }

@@ -102,6 +102,10 @@ namespace EvdeLix
         private async void CheckUpdates()
         {
             computerName = Tools.GetMotherBoardSerialNumber();
+            if (string.IsNullOrEmpty(computerName))
+            {
+                computerName = Environment.MachineName;
+            }
             var accountNumber = PodosatDataProvider.GetAccountNumber(computerName);
 
             if (!string.IsNullOrEmpty(accountNumber))
@@ -843,7 +847,15 @@ namespace EvdeLix
             {
                 txtAccountNumber_Act.IsReadOnly = true;
                 rbiActivation.Visibility = Visibility.Visible;
-                var confirmedClient = await Tools.GenerateServiceReference().GetclientInformationsAsync(txtAccountNumber_Act.Text);
+                abwebcli confirmedClient = null;
+                try
+                {
+                    confirmedClient = await Tools.GenerateServiceReference().GetclientInformationsAsync(txtAccountNumber_Act.Text);
+                }
+                catch (Exception ex)
+                {
+                    LogManager.ParseError(ex, "GetclientInformations");
+                }
                 rbiActivation.Visibility = Visibility.Hidden;
                 txtAccountNumber_Act.IsReadOnly = false;
                 if (confirmedClient == null)

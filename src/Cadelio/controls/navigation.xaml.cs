@@ -426,7 +426,7 @@ namespace EvdeLix.Controls
                         {
                             APP.Appo_ID = Guid.NewGuid().ToString();
                             APP.Appo_PatientID = cmbPatient.SelectedValue.ToString();
-                            APP.Appo_PracticionnerID = Tools.CurrentPrat.Prac_ID;
+                            APP.Appo_PracticionnerID = cmbPractitioner.SelectedValue.ToString();
                         }
 
                         APP.Appo_UpdatedBy = Tools.CurrentPrat.Prac_ID;
