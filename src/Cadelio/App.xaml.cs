@@ -2,7 +2,7 @@ using P7DataCenter;
 using System.Configuration;
 using System.Windows;
 
-namespace EvdeLix
+namespace Cadelio
 {
     /// <summary>
     /// The start of Cadélio: opens the login window on the base that the settings name.

@@ -27,7 +27,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-namespace EvdeLix
+namespace Cadelio
 {
    
     /// <summary>

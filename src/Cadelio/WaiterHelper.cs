@@ -2,7 +2,7 @@ using PodosatControls;
 using System.Windows;
 using System.Windows.Media;
 
-namespace EvdeLix
+namespace Cadelio
 {
     /// <summary>
     /// Shows the Waiter control over the main window, with the captions of its three steps.

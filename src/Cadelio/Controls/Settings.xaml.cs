@@ -15,7 +15,7 @@ using TelderexSettings.Prescriptor;
 using TelderexSettings.Practitioner;
 using CadelioReportModul;
 
-namespace EvdeLix.Controls
+namespace Cadelio.Controls
 {
     public partial class Settings : UserControl
     {

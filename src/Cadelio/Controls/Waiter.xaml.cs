@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
-namespace EvdeLix.Controls
+namespace Cadelio.Controls
 {
     public partial class Waiter : UserControl
     {

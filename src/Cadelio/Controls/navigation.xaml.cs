@@ -18,7 +18,7 @@ using PodosatConsultations;
 using PodosatStatistics;
 using PodosatAgenda.Model;
 
-namespace EvdeLix.Controls
+namespace Cadelio.Controls
 {
     /// <summary>
     /// Main navigation page of the application.

@@ -5,7 +5,7 @@ using PodosatControls;
 using System.Reflection;
 using P7DataCenter;
 
-namespace EvdeLix.Controls
+namespace Cadelio.Controls
 {
     /// <summary>
     /// Interaction logic for wndUpdateCadelio.xaml
