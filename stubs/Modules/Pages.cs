@@ -100,7 +100,7 @@ namespace PodosatAtelier.Cart
     public class Cart : Modules.ModulePage { }
 }
 
-namespace TelderexSettings
+namespace PodosatSettings
 {
     public class AboutPage : Modules.ModulePage { }
     public class BackupRestorePage : Modules.ModulePage { }
@@ -110,22 +110,22 @@ namespace TelderexSettings
     public class ClikodocConfiguration : Modules.ModulePage { }
 }
 
-namespace TelderexSettings.Personnalisation
+namespace PodosatSettings.Personnalisation
 {
     public class Personnalisation : Modules.ModulePage { }
 }
 
-namespace TelderexSettings.Prescriptor
+namespace PodosatSettings.Prescriptor
 {
     public class PrescriptorMainPage : Modules.ModulePage { }
 }
 
-namespace TelderexSettings.Practitioner
+namespace PodosatSettings.Practitioner
 {
     public class PractitionerMainPage : Modules.ModulePage { }
 }
 
-namespace TelderexSynch
+namespace PodosatSynch
 {
     public class Synchroniser : Modules.ModulePage { }
 

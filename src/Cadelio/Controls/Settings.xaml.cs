@@ -5,14 +5,14 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using PodosatControls;
 using PodosatControls.SecondaryControls.Statistics;
-using TelderexSettings;
-using TelderexSettings.Personnalisation;
-using TelderexSynch;
+using PodosatSettings;
+using PodosatSettings.Personnalisation;
+using PodosatSynch;
 using PodosatControls.SecondaryControls.ProfilConfiguration;
 using PodosatLicenseManager;
 using PodosatControls.SecondaryControls.Mail;
-using TelderexSettings.Prescriptor;
-using TelderexSettings.Practitioner;
+using PodosatSettings.Prescriptor;
+using PodosatSettings.Practitioner;
 using CadelioReportModul;
 
 namespace Cadelio.Controls
