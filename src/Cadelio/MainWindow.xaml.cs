@@ -48,7 +48,7 @@ namespace Cadelio
 
             if (Process.GetProcessesByName("Cadelio").Length > 1)
             {
-                LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "instance-error"), Tools.ProductName);
+                LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "instance-error"), Tools.ProductName);
                 askForClosing = false;
                 Close();
             }
@@ -175,7 +175,7 @@ namespace Cadelio
             {
                 if ((sender as Window).DialogResult == true)
                 {
-                    if (LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "confirm-update"), "Cadélio", true) == MessageBoxResult.Yes)
+                    if (LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "confirm-update"), "Cadélio", true) == MessageBoxResult.Yes)
                     {
                         try
                         {
@@ -433,18 +433,18 @@ namespace Cadelio
                 var msg = MultiLanguageHelper.GetCaption(Tools.CaptionList, "message", "password-reset");
                 if (PodosatDataProvider.UserExists(mail_address.Text))
                 {
-                    if (LogManager.TorravexMessageBox(msg, "Cadélio", true) == MessageBoxResult.Yes)
+                    if (LogManager.ShowMessageBox(msg, "Cadélio", true) == MessageBoxResult.Yes)
                     {
                         string newPass = Guid.NewGuid().ToString().Substring(0, 8);
                         string mailText = MultiLanguageHelper.GetCaption(Tools.CaptionList, "mail-content", "password-reminder").Replace("XXXXXXXXX", newPass);
                         if (Tools.GenerateServiceReference().SendResetPassword(mail_address.Text, newPass, Tools.CurrentLanguage))
                         {
                             PodosatDataProvider.UpdateClientPassword(mail_address.Text.ToLower(), P7DataCenter.Helpers.PasswordEncyripter.CalculateMD5Hash(newPass));
-                            LogManager.TorravexMessageBox(MultiLanguageHelper.GetCaption(Tools.CaptionList, "message", "password-reset-complete"), Tools.ProductName);
+                            LogManager.ShowMessageBox(MultiLanguageHelper.GetCaption(Tools.CaptionList, "message", "password-reset-complete"), Tools.ProductName);
                         }
                         else
                         {
-                            LogManager.TorravexMessageBox(Tools.UnExpectedErrorMessage, Tools.ProductName);
+                            LogManager.ShowMessageBox(Tools.UnExpectedErrorMessage, Tools.ProductName);
                         }
                     }
                 }
@@ -468,20 +468,20 @@ namespace Cadelio
         {
             if (imgCompteClientValide.Visibility == Visibility.Collapsed)
             {
-                LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "invalid-account-number"), Tools.ProductName);
+                LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "invalid-account-number"), Tools.ProductName);
                 return;
             }
             try
             {
                 if (CheckIfEmptyRequredField())
                 {
-                    LogManager.TorravexMessageBox(Tools.FillRequiredFieldsMessage, Tools.ProductName);
+                    LogManager.ShowMessageBox(Tools.FillRequiredFieldsMessage, Tools.ProductName);
                 }
                 else
                 {
                     if (!CheckMailFormat())
                     {
-                        LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "mail-format-error"), Tools.ProductName);
+                        LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "mail-format-error"), Tools.ProductName);
                     }
                     else
                     {
@@ -490,7 +490,7 @@ namespace Cadelio
                         string fingerPrintResult = ah.GetFingerPrint();
                         if (string.IsNullOrEmpty(fingerPrintResult))
                         {
-                            LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "fingerprint-error"), Tools.ProductName);
+                            LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "fingerprint-error"), Tools.ProductName);
                             return;
                         }
                         var req = new ActivationRequestVM()
@@ -511,11 +511,11 @@ namespace Cadelio
                         };
                         if (proxy.SendActivationRequest(req) == "ok")
                         {
-                            LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "activation-req-sent"), Tools.ProductName);
+                            LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "activation-req-sent"), Tools.ProductName);
                         }
                         else
                         {
-                            LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "activation-req-failed"), Tools.ProductName);
+                            LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "activation-req-failed"), Tools.ProductName);
                         }
                     }
 
@@ -599,18 +599,18 @@ namespace Cadelio
             {
                 if (imgCompteClientValide.Visibility == Visibility.Collapsed)
                 {
-                    LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "invalid-account-number"), Tools.ProductName);
+                    LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "invalid-account-number"), Tools.ProductName);
                     return;
                 }
                 if (CheckIfEmptyRequredField())
                 {
-                    LogManager.TorravexMessageBox(Tools.FillRequiredFieldsMessage, Tools.ProductName);
+                    LogManager.ShowMessageBox(Tools.FillRequiredFieldsMessage, Tools.ProductName);
                 }
                 else
                 {
                     if (!CheckMailFormat())
                     {
-                        LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "mail-format-error"), Tools.ProductName);
+                        LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "mail-format-error"), Tools.ProductName);
                         return;
                     }
 
@@ -646,7 +646,7 @@ namespace Cadelio
             var result = ah.UpdateLicense();
             if (string.IsNullOrEmpty(result))
             {
-                LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "lic-update-error"), Tools.ProductName);
+                LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "lic-update-error"), Tools.ProductName);
                 return "false";
             }
             if (result == "ok")
@@ -659,7 +659,7 @@ namespace Cadelio
 
         private void LicenseInstalled()
         {
-            LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "lic-update-ok"), Tools.ProductName);
+            LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "lic-update-ok"), Tools.ProductName);
             var proxy = Tools.GenerateServiceReference();
             var workshopClient = PodosatDataProvider.GetWorkShopClient();
             var vl = ah.GetInstalledFeatures();
@@ -675,7 +675,7 @@ namespace Cadelio
             {
                 if (Prac_Password.Password != Prac_PasswordAgain.Password)
                 {
-                    LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "password-match"), Tools.ProductName);
+                    LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "password-match"), Tools.ProductName);
                     return;
                 }
                 var creator = PodosatDataProvider.GetPractitionerByID("2CDD05B7-0421-49BA-AAAF-92FA8708105F");
@@ -813,7 +813,7 @@ namespace Cadelio
             {
                 if (askForClosing == true)
                 {
-                    if (LogManager.TorravexMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "sure-to-close"), "Cadélio", true) != MessageBoxResult.Yes)
+                    if (LogManager.ShowMessageBox(PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "messages", "sure-to-close"), "Cadélio", true) != MessageBoxResult.Yes)
                     {
                         e.Cancel = true;
                     }

@@ -21,7 +21,7 @@ namespace PodosatLogManager
         /// <summary>
         /// Shows a message, with Yes and No where asked.
         /// </summary>
-        public static MessageBoxResult TorravexMessageBox(string message, string caption, bool yesNo = false)
+        public static MessageBoxResult ShowMessageBox(string message, string caption, bool yesNo = false)
         {
             MessageBoxButton buttons = yesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK;
             MessageBoxImage image = yesNo ? MessageBoxImage.Question : MessageBoxImage.Information;
@@ -45,7 +45,7 @@ namespace PodosatLogManager
             }
             if (showError)
             {
-                TorravexMessageBox(ex.Message, "Cadélio");
+                ShowMessageBox(ex.Message, "Cadélio");
             }
         }
 

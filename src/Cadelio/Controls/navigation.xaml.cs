@@ -293,7 +293,7 @@ namespace Cadelio.Controls
             sbcollapse.Begin();
             string title = PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "display", "make-your-choice");
             string message = PodosatDataProvider.GetCaptionByFamilyAndCode(Tools.CurrentLanguage, "display", "want-to-logoff");
-            MessageBoxResult result = LogManager.TorravexMessageBox(title, message, true);
+            MessageBoxResult result = LogManager.ShowMessageBox(title, message, true);
             if (result == MessageBoxResult.Yes)
             {
                 Tools.CurrentPatient = null;
@@ -386,7 +386,7 @@ namespace Cadelio.Controls
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            if (LogManager.TorravexMessageBox(Tools.DeleteItemMessage, "Cadélio", true) == MessageBoxResult.Yes)
+            if (LogManager.ShowMessageBox(Tools.DeleteItemMessage, "Cadélio", true) == MessageBoxResult.Yes)
             {
                 Appointment app = new Appointment() { Appo_ID = currentAppointment.Appo_ID };
                 PodosatDataProvider.DeleteAppointment(app, Tools.CurrentPrat.Prac_Language);
@@ -498,7 +498,7 @@ namespace Cadelio.Controls
             }
             else
             {
-                LogManager.TorravexMessageBox(mess, Tools.ProductName, false);
+                LogManager.ShowMessageBox(mess, Tools.ProductName, false);
             }
         }
 
