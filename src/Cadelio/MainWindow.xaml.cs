@@ -547,7 +547,7 @@ namespace Cadelio
             bool result = false;
             try
             {
-                var dummy = new MailAddress(txtMail_Act.Text);
+                new MailAddress(txtMail_Act.Text);
                 result = true;
             }
             catch (Exception)  {  }
@@ -559,16 +559,16 @@ namespace Cadelio
             bool result = false;
             foreach (var item in grdActivation.Children)
             {
-                if (item is TextBox)
+                if (item is TextBox textBox)
                 {
-                    if (((TextBox)item).Tag == null && (item as TextBox).Text == "")
+                    if (textBox.Tag == null && textBox.Text == "")
                     {
-                        (item as TextBox).BorderBrush = Tools.BorderActiveBrush;
+                        textBox.BorderBrush = Tools.BorderActiveBrush;
                         result = true;
                     }
                     else
                     {
-                        (item as TextBox).BorderBrush = Tools.ControlBorderBrush;
+                        textBox.BorderBrush = Tools.ControlBorderBrush;
                     }
                 }
             }

@@ -351,7 +351,7 @@ namespace Cadelio.Controls
 
         private void grdConsultationList_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (e.OriginalSource is Grid && (e.OriginalSource as Grid).Name == "grdConsultationList")
+            if (e.OriginalSource is Grid grid && grid.Name == "grdConsultationList")
             {
                 grdConsultationList.Visibility = Visibility.Collapsed;
             }

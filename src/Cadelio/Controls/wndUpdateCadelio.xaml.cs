@@ -40,7 +40,7 @@ namespace Cadelio.Controls
         /// <param name="e"></param>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            MultiLanguageHelper.InitialiseUserInterface((Panel)Layoutroot, "Updater");
+            MultiLanguageHelper.InitialiseUserInterface(Layoutroot, "Updater");
 
             lblCurrentVersionNumber.Content = Tools.ProductName + " - V-" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
