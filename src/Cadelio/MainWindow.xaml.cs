@@ -101,11 +101,6 @@ namespace Cadelio
 
         private async void CheckUpdates()
         {
-            computerName = Tools.GetMotherBoardSerialNumber();
-            if (string.IsNullOrEmpty(computerName))
-            {
-                computerName = Environment.MachineName;
-            }
             var accountNumber = PodosatDataProvider.GetAccountNumber(computerName);
 
             if (!string.IsNullOrEmpty(accountNumber))
